@@ -5,6 +5,7 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using RoR2BepInExPack;
+using GameAssetPathsBetter = RoR2BepInExPack.GameAssetPathsBetter;
 
 namespace LostInTransitLegacy
 {

@@ -53,13 +53,4 @@ namespace LostInTransitLegacy.Content
             }
         }
     }
-
-    /// <summary>
-    /// A component which follows the lifetime of a BuffDef where it's registered in BuffBehaviours.Register.
-    /// </summary>
-    public abstract class BuffBehaviour : UnityEngine.MonoBehaviour
-    {
-        public CharacterBody body;
-        public BuffDef buffDef;
-    }
 }

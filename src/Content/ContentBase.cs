@@ -44,7 +44,7 @@ namespace LostInTransitLegacy.Content
         protected ConfigEntry<T> BindEntry<T>(string key, T defaultValue, string description) => Main.Instance.Config.Bind(ConfigSection, key, defaultValue, description);
 
         /// <summary>Creates a new BuffDef using LIT's default naming format.</summary>
-        protected static BuffDef CreateBuff(string name, Sprite icon, Color color, bool canStack, bool isDebuff, bool isCooldown = false)
+        protected static BuffDef CreateBuff(string name, Sprite icon, Color color, bool canStack, bool isDebuff = false, bool isCooldown = false)
         {
             // The name gets the "bdLITLegacy" prefix, and the buff is registered before it is
             // returned.

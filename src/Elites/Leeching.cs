@@ -3,6 +3,7 @@ using static LostInTransitLegacy.Content.ItemDisplays;
 using R2API;
 using RoR2;
 using RoR2BepInExPack;
+using GameAssetPathsBetter = RoR2BepInExPack.GameAssetPathsBetter;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

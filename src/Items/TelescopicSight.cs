@@ -1,5 +1,4 @@
 using LostInTransitLegacy.Content;
-using LostInTransitLegacy.Util;
 using R2API;
 using RoR2;
 using System.Collections.Generic;
@@ -35,12 +34,14 @@ namespace LostInTransitLegacy.Items
             "\"Shoot.\"\n\n" +
             "\"Do you have two more?\"";
 
-        private float baseChance;
-        private float stackChance;
-        private float cooldown;
-        private float cooldownStack;
-        private float minimumCooldown;
-        private float exceptionHealthPercentage;
+        internal static TelescopicSight Instance { get; private set; }
+
+        internal float baseChance;
+        internal float stackChance;
+        internal float cooldown;
+        internal float cooldownStack;
+        internal float minimumCooldown;
+        internal float exceptionHealthPercentage;
         private bool instakillElites;
         private bool instakillBosses;
         private BuffDef cooldownBuff;
@@ -57,6 +58,7 @@ namespace LostInTransitLegacy.Items
             instakillElites = Bind("Instakill Elites", false, "Whether Telescopic Sight should instakill elites.");
             instakillBosses = Bind("Instakill Bosses", false, "Whether Telescopic Sight should instakill boss monsters.");
             CreateItem();
+            Instance = this;
             cooldownBuff = ScriptableObject.CreateInstance<BuffDef>();
             cooldownBuff.name = "bdLITLegacyTeleSightCooldown";
             cooldownBuff.iconSprite = LITAssets.LoadSprite("texIconTeleSightCD");

@@ -16,10 +16,6 @@ namespace BepInEx.Configuration
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
         private readonly BepInPlugin owner;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
-
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);

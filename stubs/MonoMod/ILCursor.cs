@@ -41,8 +41,6 @@ namespace MonoMod.Cil
 
         public Instruction Next => index < context.Instrs.Count ? context.Instrs[index] : null;
 
-        public Instruction Prev => index > 0 ? context.Instrs[index - 1] : null;
-
         // Searches from the cursor on; after a Before match the next search starts past the matched instruction.
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
         {

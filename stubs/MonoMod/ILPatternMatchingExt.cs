@@ -7,8 +7,6 @@ namespace MonoMod.Cil
 {
     public static class ILPatternMatchingExt
     {
-        public static bool MatchLdloc(this Instruction instr, int index) => instr.MatchLdloc(out int i) && i == index;
-
         public static bool MatchLdloc(this Instruction instr, out int index) => MatchIndexed(instr, OpCodes.Ldloc, OpCodes.Ldloc_S, OpCodes.Ldloc_0, out index);
 
         public static bool MatchStloc(this Instruction instr, int index) => instr.MatchStloc(out int i) && i == index;

@@ -100,7 +100,6 @@ namespace R2API
     public static class ContentAddition
     {
         public static bool AddBuffDef(BuffDef buffDef) => R2APIContent.Add(R2APIContent.pack.buffDefs, buffDef, "buff");
-        public static bool AddEliteDef(EliteDef eliteDef) => R2APIContent.Add(R2APIContent.pack.eliteDefs, eliteDef, "elite");
         public static bool AddEffect(GameObject effect) => R2APIContent.Add(R2APIContent.pack.effectPrefabs, effect, "effect");
         public static bool AddNetworkSoundEventDef(NetworkSoundEventDef networkSoundEventDef) => R2APIContent.Add(R2APIContent.pack.networkSoundEventDefs, networkSoundEventDef, "network sound");
         public static bool AddBody(GameObject bodyPrefab) => R2APIContent.Add(R2APIContent.pack.bodyPrefabs, bodyPrefab, "body");

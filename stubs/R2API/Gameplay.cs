@@ -64,10 +64,8 @@ namespace R2API
 
         private static ulong Bit(ModdedDamageType type) => 1UL << (int)type;
 
-        public static void AddModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => damageInfo.moddedDamageTypes |= Bit(type);
         public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => (damageInfo.moddedDamageTypes & Bit(type)) != 0;
         public static void AddModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => blastAttack.moddedDamageTypes |= Bit(type);
-        public static bool HasModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => (blastAttack.moddedDamageTypes & Bit(type)) != 0;
     }
 
     public static class RecalculateStatsAPI

@@ -16,28 +16,12 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObjectField.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObjectField.TryGetComponent(out component);
         public bool TryGetComponent(Type type, out Component component) => gameObjectField.TryGetComponent(type, out component);
-        public T[] GetComponents<T>() => gameObjectField.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObjectField.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObjectField.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObjectField.GetComponentInParent<T>(includeInactive);
     }
 
     public partial class Behaviour : Component
     {
         internal bool enabledField = true;
-
-        public bool enabled
-        {
-            get => enabledField;
-            set
-            {
-                if (enabledField != value)
-                {
-                    enabledField = value;
-                    Engine.Refresh(this);
-                }
-            }
-        }
 
         public bool isActiveAndEnabled => onEnabled;
     }

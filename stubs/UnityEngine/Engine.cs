@@ -173,7 +173,6 @@ namespace UnityEngine
     public static partial class Time
     {
         public static float time { get; internal set; }
-        public static float fixedTime => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => fixedDeltaTime;
     }

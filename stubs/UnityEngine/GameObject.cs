@@ -13,10 +13,6 @@ namespace UnityEngine
         // A prefab (asset) is never live: its behaviours get no lifecycle calls until a copy is instantiated.
         internal bool prefab = Engine.prefabMode;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -33,9 +29,7 @@ namespace UnityEngine
         }
 
         public Transform transform => transformComponent;
-        public GameObject gameObject => this;
         public int layer { get; set; }
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool Live => !dying && active && !prefab && (transform.parent == null || transform.parent.gameObject.Live);
 

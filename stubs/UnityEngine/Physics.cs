@@ -31,8 +31,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        // The ground plane has no collider object; hits on it leave this null.
-        public Collider collider { get; set; }
     }
 
     public static partial class Physics

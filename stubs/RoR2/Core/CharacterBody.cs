@@ -229,8 +229,6 @@ namespace RoR2
             if (oldest >= 0) timedBuffs[oldest] = new TimedBuff { buffIndex = buffDef.buffIndex, timer = duration };
         }
 
-        public void AddTimedBuff(BuffIndex buffIndex, float duration) => AddTimedBuff(BuffCatalog.GetBuffDef(buffIndex), duration);
-
         public void SetBuffCount(BuffIndex buffIndex, int newCount)
         {
             BuffDef def = BuffCatalog.GetBuffDef(buffIndex);

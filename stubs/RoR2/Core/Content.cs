@@ -87,7 +87,6 @@ namespace RoR2
         public EquipmentDef eliteEquipmentDef;
         public float healthBoostCoefficient = 1f;
         public float damageBoostCoefficient = 1f;
-        public int shaderEliteRampIndex = -1;
     }
 
     // Like the game's ResourceAvailability: callbacks run once the catalog is ready.
@@ -165,8 +164,6 @@ namespace RoR2
     {
         public static EliteDef[] eliteDefs = Array.Empty<EliteDef>();
 
-        public static EliteDef GetEliteDef(EliteIndex index) => index >= 0 && (int)index < eliteDefs.Length ? eliteDefs[(int)index] : null;
-
         internal static void SetEliteDefs(List<EliteDef> defs)
         {
             eliteDefs = defs.ToArray();
@@ -177,7 +174,6 @@ namespace RoR2
     public static class BodyCatalog
     {
         public static GameObject[] bodyPrefabs = Array.Empty<GameObject>();
-        public static int bodyCount => bodyPrefabs.Length;
 
         public static GameObject GetBodyPrefab(BodyIndex index) => index >= 0 && (int)index < bodyPrefabs.Length ? bodyPrefabs[(int)index] : null;
         public static BodyIndex FindBodyIndex(string name) => (BodyIndex)Array.FindIndex(bodyPrefabs, p => p.name == name);
@@ -197,8 +193,6 @@ namespace RoR2
     {
         public static Type[] stateTypes = Array.Empty<Type>();
 
-        public static int GetStateIndex(Type type) => Array.IndexOf(stateTypes, type);
-
         public static EntityStates.EntityState InstantiateState(EntityStates.SerializableEntityStateType type) =>
             type.stateType != null ? (EntityStates.EntityState)Activator.CreateInstance(type.stateType) : null;
     }
@@ -213,12 +207,9 @@ namespace RoR2
             this.value = value < 0 ? -1 : value;
         }
 
-        public bool isValid => value >= 0 && value < PickupCatalog.pickupCount;
         public bool Equals(PickupIndex other) => value == other.value;
         public override bool Equals(object obj) => obj is PickupIndex other && Equals(other);
         public override int GetHashCode() => value;
-        public static bool operator ==(PickupIndex a, PickupIndex b) => a.value == b.value;
-        public static bool operator !=(PickupIndex a, PickupIndex b) => a.value != b.value;
         public override string ToString() => PickupCatalog.GetPickupDef(this)?.internalName ?? "None";
     }
 
@@ -235,15 +226,11 @@ namespace RoR2
     public static class PickupCatalog
     {
         private static PickupDef[] pickupDefs = Array.Empty<PickupDef>();
-        public static int pickupCount => pickupDefs.Length;
 
         public static PickupDef GetPickupDef(PickupIndex index) => index.value >= 0 && index.value < pickupDefs.Length ? pickupDefs[index.value] : null;
 
         public static PickupIndex FindPickupIndex(ItemIndex index) =>
             index == ItemIndex.None ? PickupIndex.none : new PickupIndex(Array.FindIndex(pickupDefs, d => d.itemIndex == index));
-
-        public static PickupIndex FindPickupIndex(EquipmentIndex index) =>
-            index == EquipmentIndex.None ? PickupIndex.none : new PickupIndex(Array.FindIndex(pickupDefs, d => d.equipmentIndex == index));
 
         internal static void Build()
         {

@@ -29,8 +29,6 @@ namespace RoR2
     {
         public ItemDisplayRule[] rules;
 
-        public bool isEmpty => rules == null || rules.Length == 0;
-
         public void AddDisplayRule(ItemDisplayRule rule)
         {
             rules = rules ?? Array.Empty<ItemDisplayRule>();

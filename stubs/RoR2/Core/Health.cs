@@ -22,7 +22,6 @@ namespace RoR2
 
     public struct ProcChainMask
     {
-        public uint mask;
     }
 
     public partial class DamageInfo

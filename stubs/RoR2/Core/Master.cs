@@ -24,8 +24,6 @@ namespace RoR2
         private void OnEnable() => instancesList.Add(this);
         private void OnDisable() => instancesList.Remove(this);
 
-        public CharacterBody GetBody() => bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
-
         public void GiveMoney(uint amount, bool isFromKill = false)
         {
             money += amount;

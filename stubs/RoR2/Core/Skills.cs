@@ -43,12 +43,6 @@ namespace RoR2
             if (stock >= maxStock) rechargeStopwatch = 0f;
         }
 
-        public void Reset()
-        {
-            stock = maxStock;
-            rechargeStopwatch = 0f;
-        }
-
         internal void CheckRecharge()
         {
             while (stock < maxStock && rechargeStopwatch >= finalRechargeInterval)

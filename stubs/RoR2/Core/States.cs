@@ -27,10 +27,8 @@ namespace EntityStates
         public GameObject gameObject => outer ? outer.gameObject : null;
         public Transform transform => outer ? outer.transform : null;
         public RoR2.CharacterBody characterBody => gameObject ? gameObject.GetComponent<RoR2.CharacterBody>() : null;
-        public RoR2.HealthComponent healthComponent => characterBody ? characterBody.healthComponent : null;
         public RoR2.InputBankTest inputBank => characterBody ? characterBody.inputBank : null;
         public RoR2.CharacterMotor characterMotor => characterBody ? characterBody.characterMotor : null;
-        public RoR2.SkillLocator skillLocator => characterBody ? characterBody.skillLocator : null;
         public bool isAuthority => true;
 
         public virtual void OnEnter()
@@ -144,7 +142,6 @@ namespace RoR2
         public EntityStateMachine targetStateMachine;
         public bool canBeStunned = true;
         public bool canBeHitStunned = true;
-        public bool canBeFrozen = true;
         // The share of max health one hit must take to stagger.
         public float hitThreshold = 0.1f;
 
@@ -176,8 +173,6 @@ namespace RoR2
         public ButtonState jump;
         public Vector3 moveVector;
         public Vector3 aimDirection = Vector3.forward;
-
-        public Vector3 aimOrigin => body ? body.aimOrigin : transform.position;
     }
 
     public partial class CharacterMotor : MonoBehaviour

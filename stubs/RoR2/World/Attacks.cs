@@ -160,12 +160,6 @@ namespace RoR2
             return this;
         }
 
-        public SphereSearch OrderCandidatesByDistance()
-        {
-            candidates = candidates.OrderBy(h => (h.transform.position - origin).sqrMagnitude).ToList();
-            return this;
-        }
-
         public void GetHurtBoxes(List<HurtBox> dest) => dest.AddRange(candidates.Where(h => h));
     }
 

@@ -29,8 +29,6 @@ namespace RoR2
     {
         private static GameObject[] effectPrefabs = new GameObject[0];
 
-        public static int effectCount => effectPrefabs.Length;
-
         public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab) => (EffectIndex)Array.IndexOf(effectPrefabs, prefab);
 
         internal static void SetEffectPrefabs(IEnumerable<GameObject> prefabs) => effectPrefabs = prefabs.ToArray();

@@ -135,6 +135,7 @@ namespace On.RoR2
             new global::RoR2.HookChain<orig_OnHitEnemy, hook_OnHitEnemy>((s, d, g) => s.OnHitEnemyOrig(d, g), (h, o) => (s, d, g) => h(o, s, d, g));
 
         public static event hook_OnHitAll OnHitAll { add => onHitAll.Add(value); remove => onHitAll.Remove(value); }
+        public static event hook_OnHitEnemy OnHitEnemy { add => onHitEnemy.Add(value); remove => onHitEnemy.Remove(value); }
     }
 
     public static class HealthComponent

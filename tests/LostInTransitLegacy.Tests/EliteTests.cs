@@ -1,9 +1,7 @@
-using System.Linq;
 using EntityStates;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 
 namespace LostInTransitLegacy.Tests
@@ -11,11 +9,7 @@ namespace LostInTransitLegacy.Tests
     public class EliteTests
     {
         // Holding the affix equipment makes the body that elite.
-        private static CharacterBody Aspect(CharacterBody body, string token)
-        {
-            body.inventory.SetEquipmentIndex(TestGame.Equipment("Affix" + token).equipmentIndex);
-            return body;
-        }
+        private static CharacterBody Aspect(CharacterBody body, string token) => TestGame.Equip(body, "Affix" + token);
 
         private static CharacterBody Tough(CharacterBody body)
         {
@@ -23,8 +17,6 @@ namespace LostInTransitLegacy.Tests
             body.RecalculateStats();
             return body;
         }
-
-        private static GameObject[] Spawned(string prefix) => NetworkServer.Spawned.Where(o => o && o.name.StartsWith(prefix)).ToArray();
 
         [Fact]
         public void Frenzying_raises_speeds_cuts_cooldowns_and_blocks_stuns_while_held() => Sandbox.Run(dir =>
@@ -221,23 +213,23 @@ namespace LostInTransitLegacy.Tests
             // Threshold: 100 max health × 0.6 ÷ 2 (Normal's scaling) = 30; tanked damage adds up.
             HostGame.Hit(player, elite, 29f);
             HostLoop.Step();
-            Assert.Empty(Spawned("SpiteBomb"));
+            Assert.Empty(TestGame.Spawned("SpiteBomb"));
             HostGame.Hit(player, elite, 2f);
             HostLoop.Step();
-            Assert.Equal(4, Spawned("SpiteBomb").Length);
+            Assert.Equal(4, TestGame.Spawned("SpiteBomb").Length);
             // Within the 3 s cooldown the tanked damage fades instead of dropping another wave.
             HostGame.Hit(player, elite, 31f);
             TestGame.Seconds(1f);
-            Assert.Equal(4, Spawned("SpiteBomb").Length);
+            Assert.Equal(4, TestGame.Spawned("SpiteBomb").Length);
 
             // They land within 7 of the elite and blast 8 s after the drop: 2 × 12 (the elite's
             // damage) each, and each hit sets off the aspect's own blast (0.3 × 24 = 7.2).
             TestGame.Seconds(6.5f);
             Assert.Equal(1000f, player.healthComponent.health, 3);
             TestGame.Seconds(1f);
-            Assert.Empty(Spawned("SpiteBomb"));
+            Assert.Empty(TestGame.Spawned("SpiteBomb"));
             Assert.Equal(1000f - 4 * (24f + 7.2f), player.healthComponent.health, 3);
-            Assert.Empty(Spawned("MissileProjectile"));
+            Assert.Empty(TestGame.Spawned("MissileProjectile"));
         });
 
         [Fact]
@@ -254,13 +246,13 @@ namespace LostInTransitLegacy.Tests
 
             // The first missile is due 1 to 3 s in, but the player is beyond the range of 60.
             TestGame.Seconds(3.1f);
-            Assert.Empty(Spawned("MissileProjectile"));
+            Assert.Empty(TestGame.Spawned("MissileProjectile"));
             player.transform.position = new Vector3(0f, 0f, 20f);
             TestGame.Seconds(0.6f);
-            var missile = Assert.Single(Spawned("MissileProjectile"));
+            var missile = Assert.Single(TestGame.Spawned("MissileProjectile"));
             Assert.Same(player.transform, missile.GetComponent<ProjectileTargetComponent>().target);
             Assert.Equal(2f * 12f, missile.GetComponent<ProjectileDamage>().damage, 3);
-            Assert.Empty(Spawned("SpiteBomb"));
+            Assert.Empty(TestGame.Spawned("SpiteBomb"));
         });
     }
 }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Linq;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 
 namespace LostInTransitLegacy.Tests
@@ -12,13 +10,10 @@ namespace LostInTransitLegacy.Tests
     {
         private static CharacterBody Holding(string token)
         {
-            CharacterBody body = TestGame.Player();
-            body.inventory.SetEquipmentIndex(TestGame.Equipment(token).equipmentIndex);
+            CharacterBody body = TestGame.Equip(TestGame.Player(), token);
             HostLoop.Step();
             return body;
         }
-
-        private static GameObject[] Thqwibs() => NetworkServer.Spawned.Where(o => o && o.name.StartsWith("LITLegacyThqwib")).ToArray();
 
         [Fact]
         public void Gigantic_Amethyst_refreshes_every_skill_then_cools_down() => Sandbox.Run(dir =>
@@ -78,7 +73,7 @@ namespace LostInTransitLegacy.Tests
 
             Assert.True(player.equipmentSlot.ExecuteIfReady());
             Assert.Equal(45f, player.equipmentSlot.cooldownTimer);
-            GameObject[] thqwibs = Thqwibs();
+            GameObject[] thqwibs = TestGame.Spawned("LITLegacyThqwib");
             Assert.Equal(5, thqwibs.Length);
             Assert.All(thqwibs, t => Assert.Equal(12f * 1.5f, t.GetComponent<ProjectileDamage>().damage, 3));
             // Each thqwib rolls its on-kill chance on its first step.
@@ -88,7 +83,7 @@ namespace LostInTransitLegacy.Tests
             Assert.False(thqwibs[0]);
             Assert.Equal(100f - 18f, monster.healthComponent.health, 3);
             Assert.Same(player.gameObject, Assert.Single(kills).attacker);
-            Assert.Equal(4, Thqwibs().Length);
+            Assert.Equal(4, TestGame.Spawned("LITLegacyThqwib").Length);
         });
 
         [Fact]
@@ -103,7 +98,7 @@ namespace LostInTransitLegacy.Tests
             GlobalEventManager.onCharacterDeathServer += kills.Add;
             Assert.True(player.equipmentSlot.ExecuteIfReady());
             HostLoop.Step();
-            GameObject thqwib = Thqwibs()[0];
+            GameObject thqwib = TestGame.Spawned("LITLegacyThqwib")[0];
 
             ProjectileManager.ReportImpact(thqwib, ally.GetComponent<Collider>());
             Assert.True(thqwib);

@@ -216,7 +216,7 @@ namespace LostInTransitLegacy.Tests
         {
             TestGame.Start(dir);
             var player = TestGame.PlayerWith("RAPIDMITOSIS", 1);
-            player.inventory.SetEquipmentIndex(TestGame.Equipment("GIGANTICAMETHYST").equipmentIndex);
+            TestGame.Equip(player, "GIGANTICAMETHYST");
 
             Assert.True(player.equipmentSlot.ExecuteIfReady());
             // Amethyst's 18 s, 30% off.

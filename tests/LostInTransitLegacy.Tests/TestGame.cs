@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using Host;
 using RoR2;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace LostInTransitLegacy.Tests
 {
@@ -24,6 +26,14 @@ namespace LostInTransitLegacy.Tests
 
         public static CharacterBody Player(Vector3 position = default) => HostGame.SpawnBody(position, TeamIndex.Player, true, "Player");
         public static CharacterBody Monster(Vector3 position) => HostGame.SpawnBody(position, TeamIndex.Monster, false, "Monster");
+
+        public static CharacterBody Equip(CharacterBody body, string name)
+        {
+            body.inventory.SetEquipmentIndex(Equipment(name).equipmentIndex);
+            return body;
+        }
+
+        public static GameObject[] Spawned(string prefix) => NetworkServer.Spawned.Where(o => o && o.name.StartsWith(prefix)).ToArray();
 
         public static CharacterBody PlayerWith(string token, int count)
         {

@@ -24,7 +24,7 @@ namespace LostInTransitLegacy.Components
         {
             var collider = impactInfo.collider;
             // Only the server detonates, and only once; later impacts are ignored.
-            if (detonated || !NetworkServer.active || !collider || collider.GetComponent<HurtBox>())
+            if (detonated || !NetworkServer.active || !collider)
                 return;
 
             var characterBody = collider.GetComponentInParent<CharacterBody>();

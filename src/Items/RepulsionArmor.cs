@@ -21,7 +21,7 @@ namespace LostInTransitLegacy.Items
 
         public override ItemTier Tier => ItemTier.Tier3;
 
-        public override ItemTag[] Tags => new ItemTag[] { ItemTag.Utility, ItemTag.OnKillEffect };
+        public override ItemTag[] Tags => new ItemTag[] { ItemTag.Utility };
 
         public override GameObject PickupModel => LITAssets.LoadPrefab("PickupRepulsionChestplate");
 

@@ -84,6 +84,9 @@ namespace LostInTransitLegacy.Tests
             Assert.Equal(100f - 18f, monster.healthComponent.health, 3);
             Assert.Same(player.gameObject, Assert.Single(kills).attacker);
             Assert.Equal(4, TestGame.Spawned("LITLegacyThqwib").Length);
+            // The game's projectiles touch a character's hurt box.
+            ProjectileManager.ReportImpact(thqwibs[1], monster.gameObject.GetComponentInChildren<HurtBox>().GetComponent<Collider>());
+            Assert.False(thqwibs[1]);
         });
 
         [Fact]

@@ -206,11 +206,11 @@ internal static class ItemDisplays {
                 if (field.FieldType == typeof(string) && field.Name.StartsWith("idrs") && field.Name.EndsWith("_asset")) {
                     // For example, "idrsCommando_asset" has 18 characters; removing the
                     // 6-character "_asset" leaves "idrsCommando".
-                    var value = field.Name.Substring(0, field.Name.Length - "_asset".Length);
+                    var key = field.Name.Substring(0, field.Name.Length - "_asset".Length);
                     // Keys compare case-insensitively and the first field found wins, so a later
                     // duplicate never replaces it.
-                    if (!r.ContainsKey(value))
-                        r.Add(value, (string)field.GetValue(null));
+                    if (!r.ContainsKey(key))
+                        r.Add(key, (string)field.GetValue(null));
                 }
             }
         }

@@ -102,14 +102,13 @@ namespace LostInTransitLegacy.Items
                 {
                     return;
                 }
-                GoldenGun component = Instance;
                 // With 1 stack, a cap of 300 and 150 gold: floor(40 * 0.5) = 20 stacks. Gold above
                 // the cap clamps to the full bonus.
-                int bonus = Mathf.FloorToInt(component.MaxBonus(stack) * Mathf.Clamp01((float)body.master.money / component.GoldCap(stack)));
+                int bonus = Mathf.FloorToInt(Instance.MaxBonus(stack) * Mathf.Clamp01((float)body.master.money / Instance.GoldCap(stack)));
                 // Writes only on change, so the buff count is not reset every physics tick.
-                if (bonus != body.GetBuffCount(component.damageBuff))
+                if (bonus != body.GetBuffCount(Instance.damageBuff))
                 {
-                    body.SetBuffCount(component.damageBuff.buffIndex, bonus);
+                    body.SetBuffCount(Instance.damageBuff.buffIndex, bonus);
                 }
             }
 

@@ -244,7 +244,7 @@ namespace LostInTransitLegacy.Compatibility
                 // The bonus scales with money up to the gold cap and is floored to whole percent.
                 // With MaxBonus 40, money 150 and cap 300, the result is floor(20) = 20, shown as
                 // 0.2. Without a master it shows 0.
-                float current = master ? (float)Math.Floor(gun.MaxBonus(count) * Math.Min((float)master.money / cap, 1f)) * 0.01f : 0f;
+                float current = master ? (float)Math.Floor(gun.MaxBonus(count) * Math.Min(master.money / cap, 1f)) * 0.01f : 0f;
                 return new List<float> { current, max, cap };
             },
             new Line("Current Damage: ", ItemStatsDef.ValueType.Damage, ItemStatsDef.MeasurementUnits.Percentage),

@@ -187,14 +187,14 @@ namespace LostInTransitLegacy.Elites
                 if (!Physics.Raycast(ray, out var hit, SpiteMaxBombStepUpDistance + SpiteMaxBombFallDistance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) continue;
 
                 // Figure out where the bomb will stick to the ground
-                var position = hit.point.y;
+                var groundHeight = hit.point.y;
 
                 // Spawn the bomb up in the air starting at the elite's position
                 var start = body.corePosition;
                 // The start is held at least 4 units above the ground point.
-                if (start.y < position + SpiteMaxBombStepUpDistance / 2f) start.y = position + SpiteMaxBombStepUpDistance / 2f;
+                if (start.y < groundHeight + SpiteMaxBombStepUpDistance / 2f) start.y = groundHeight + SpiteMaxBombStepUpDistance / 2f;
                 // The landing target is the ground point under the sampled offset.
-                raw.y = position;
+                raw.y = groundHeight;
 
                 var bomb = UnityEngine.Object.Instantiate(bombPrefab, start, UnityEngine.Random.rotation);
                 var controller = bomb.GetComponent<SpiteBombController>();

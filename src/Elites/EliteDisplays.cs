@@ -10,7 +10,6 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace LostInTransitLegacy.Elites
 {
@@ -212,11 +211,9 @@ namespace LostInTransitLegacy.Elites
         /// </summary>
         public static void AddChild(string bodyAddress, string parentChild, string newChild, string path)
         {
-            GameObject body;
             // The body prefab is loaded and waited for synchronously. The change is made to that
             // loaded prefab.
-            AsyncOperationHandle<GameObject> handle = Addressables.LoadAssetAsync<GameObject>(bodyAddress);
-            body = handle.WaitForCompletion();
+            GameObject body = Addressables.LoadAssetAsync<GameObject>(bodyAddress).WaitForCompletion();
 
             ModelLocator modelLocator = body ? body.GetComponent<ModelLocator>() : null;
             ChildLocator childLocator = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<ChildLocator>() : null;

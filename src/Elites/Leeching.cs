@@ -242,7 +242,7 @@ namespace LostInTransitLegacy.Elites
             // Raises the weakened value to the minimum but never lowers the configured maximum.
             float regenPercentage = Mathf.Max(Elite.minimumBurstHealPercentage, healPercentage);
 
-            bool effect = false;
+            bool burstEffectSpawned = false;
 
             foreach (HealthComponent ally in FindHurtAllies())
             {
@@ -288,9 +288,9 @@ namespace LostInTransitLegacy.Elites
 
                 // The burst effect spawns at most once, and only if at least one ally was given
                 // regen.
-                if (!effect && Elite.burstEffect)
+                if (!burstEffectSpawned && Elite.burstEffect)
                 {
-                    effect = true;
+                    burstEffectSpawned = true;
 
                     EffectData data = new EffectData
                     {
